@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace FenmeRix
+{
+	public class Logger : IDisposable
+	{
+		private readonly BlockingCollection<string> hash = new BlockingCollection<string>();
+		private readonly Task task;
+
+		public Logger()
+		{
+			this.task = Task.Run((Action)this.Run);
+		}
+
+		public static Logger instance = new Logger();
+
+		public void Log(string message)
+		{
+			this.hash.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo) + " " + message);
+		}
+
+		private void Run()
+		{
+			// The loop ends only after CompleteAdding and the queue is drained, so the tail below
+			// normally finds nothing left.
+			while (!this.hash.IsCompleted)
+			{
+				string str;
+				// The 60-second timeout just rechecks IsCompleted; each taken message is written
+				// separately.
+				if (this.hash.TryTake(out str, TimeSpan.FromSeconds(60.0)))
+					this._Log(str + Environment.NewLine);
+			}
+			StringBuilder stringBuilder = new StringBuilder();
+			foreach (string str in this.hash.GetConsumingEnumerable())
+				stringBuilder.AppendLine(str.ToString());
+			this._Log(stringBuilder.ToString());
+		}
+
+		private void _Log(string message)
+		{
+			// The file name uses the write time, not the message timestamp.
+			File.AppendAllText(Globals.DataDirectory + DateTime.Now.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + ".txt", message);
+		}
+
+		public void Dispose()
+		{
+			this.hash.CompleteAdding();
+			// Waits until the worker has written every queued message.
+			this.task.Wait();
+			this.task.Dispose();
+			this.hash.Dispose();
+		}
+	}
+}
