@@ -1366,7 +1366,8 @@ namespace FenmeRix
             // Keys verification
             if (secureKeyUser != null && (secureKeyUser == secureKey0 || (secureKeyMin1 != null && secureKeyUser == secureKeyMin1)))
             {
-                if (ipSecureTime != null) SecureKeyTimes_THE_Object.TryTake(out ipSecureTime);
+                // A ConcurrentBag can't take one given record, so this caller's record is reset instead.
+                if (ipSecureTime != null) ipSecureTime.Sequence = 0;
                 Globals.LogMessage(String.Format("Method {0} called.", methodName), ip);
                 return true;
             }

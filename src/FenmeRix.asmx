@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="FenmeRix.asmx.cs" Class="FenmeRix.FenmeRix" %>

@@ -1,0 +1,12 @@
+using System;
+
+namespace Bootstrap
+{
+    // One client address's record of wrong secure keys.
+    public class RecordInfo
+    {
+        public string Label { get; set; }
+        public DateTime Timestamp { get; set; }
+        public int Sequence { get; set; }
+    }
+}
