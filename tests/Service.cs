@@ -48,6 +48,9 @@ public sealed class Service : IDisposable
     // Calls a web method with its arguments as name/value pairs; returns its Result element (null for void).
     public XElement Call(string method, params object[] args) => Send(method, TodayKey(), null, args);
 
+    // Calls method prefix + name with the engine's uniqueId first.
+    public XElement Engine(string prefix, string name, string id, params object[] args) => Call(prefix + name, new object[] { "uniqueId", id }.Concat(args).ToArray());
+
     public XElement Send(string method, string key, string client, params object[] args)
     {
         var body = new XElement(Tns + method);
@@ -79,5 +82,6 @@ public static class Mws
     // The Value of a ...Mws answer, or a cell of a DataTable or DataSet answer.
     public static string V(this XElement r, string column = "Value") => r.Descendants().FirstOrDefault(e => e.Name.LocalName == column && !e.HasElements)?.Value;
     public static string Error(this XElement r) => r.Element(XName.Get("LastError", "http://erp.example/"))?.Value;
+    public static string[] Col(this XElement r, string column) => r.Descendants().Where(e => e.Name.LocalName == column && e.Name.NamespaceName == "").Select(e => e.Value).ToArray();
     public static int Count(this XElement r, string row) => r.Descendants().Count(e => e.Name.LocalName == row && e.Name.NamespaceName == "");
 }
