@@ -109,13 +109,8 @@ namespace MercatorUi.Engine.Gescom
 
         public bool ChangeCurrency(string id)
         {
-            if (!CanChange())
+            if (!CanChange() || Find($"DEV «{id}» not found.", "SELECT ID FROM DEV WHERE ID = @p0", id) == null)
                 return false;
-            DataTable dev = Query("SELECT ID FROM DEV WHERE ID = @p0", id);
-            if (dev == null)
-                return false;
-            if (dev.Rows.Count == 0)
-                return Fail($"DEV «{id}» not found.");
             Api.SmartReplace(Header, "ID_DEV", id);
             return true;
         }

@@ -86,15 +86,13 @@ namespace MercatorUi.Engine.Cpta
         {
             if (!CheckRow(LIGNES_C, row))
                 return false;
-            DataTable account = Query($"SELECT ID, NOM FROM {sig} WHERE ID = @p0", id);
+            DataRow account = Find($"Account «{id}» not found in {sig}.", $"SELECT ID, NOM FROM {sig} WHERE ID = @p0", id);
             if (account == null)
                 return false;
-            if (account.Rows.Count == 0)
-                return Fail($"Account «{id}» not found in {sig}.");
             DataRow line = LIGNES_C.Rows[row];
             line["SIG"] = sig.ToString();
             line["ID_COMPTE"] = id;
-            line["NOM"] = account.Rows[0]["NOM"];
+            line["NOM"] = account["NOM"];
             return true;
         }
 
@@ -132,13 +130,8 @@ namespace MercatorUi.Engine.Cpta
 
         private bool SetAna(DataTable lines, string id_ana, int row, int plan)
         {
-            if (!CheckRow(lines, row))
+            if (!CheckRow(lines, row) || Find($"Analytic account «{id_ana}» not found in plan {plan}.", "SELECT ID FROM ANA WHERE ID = @p0 AND PLAN = @p1", id_ana, plan) == null)
                 return false;
-            DataTable ana = Query("SELECT ID FROM ANA WHERE ID = @p0 AND PLAN = @p1", id_ana, plan);
-            if (ana == null)
-                return false;
-            if (ana.Rows.Count == 0)
-                return Fail($"Analytic account «{id_ana}» not found in plan {plan}.");
             lines.Rows[row]["ID_ANA"] = id_ana;
             return true;
         }

@@ -69,45 +69,46 @@ namespace MercatorUi.Engine
 
         protected DataTable Query(string sql, params object[] args)
         {
-            SqlCommand cmd = new SqlCommand(sql);
-            for (int i = 0; i < args.Length; i++)
-                cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
-            DataSet ds = Api.Zselect(Globals.RepData, cmd);
-            if (ds == null)
-            {
+            DataTable t = Globals.Select(sql, args);
+            if (t == null)
                 LastError = Api.LastError;
-                return null;
-            }
-            DataTable t = ds.Tables[0];
-            ds.Tables.Remove(t);
             return t;
         }
 
-        protected DataTable Put(string name, DataTable t)
+        protected bool Put(string name, DataTable t)
         {
             if (DataSet.Tables.Contains(name))
                 DataSet.Tables.Remove(name);
             t.TableName = name;
             DataSet.Tables.Add(t);
-            return t;
+            return true;
         }
 
         protected bool Load(string name, string sql, params object[] args)
         {
             DataTable t = Query(sql, args);
-            return t != null && Put(name, t) != null;
+            return t != null && Put(name, t);
+        }
+
+        private bool LoadSequenc()
+        {
+            return SequenceKey == null || Load("SEQUENC", "SELECT * FROM SEQUENC WHERE ID = @p0", SequenceKey);
+        }
+
+        // The first row that sql finds; null with LastError where there is none.
+        protected DataRow Find(string notFound, string sql, params object[] args)
+        {
+            DataTable t = Query(sql, args);
+            if (t != null && t.Rows.Count == 0)
+                LastError = notFound;
+            return t != null && t.Rows.Count > 0 ? t.Rows[0] : null;
         }
 
         // Loads a master row into table `name` of the DataSet; false with LastError where there is none.
         protected bool Require(string name, string table, string id, string where = "ID = @p0", params object[] more)
         {
-            DataTable t = Query($"SELECT * FROM {table} WHERE {where}", new object[] { id }.Concat(more).ToArray());
-            if (t == null)
-                return false;
-            if (t.Rows.Count == 0)
-                return Fail($"{table} «{id}» not found.");
-            Put(name, t);
-            return true;
+            DataRow row = Find($"{table} «{id}» not found.", $"SELECT * FROM {table} WHERE {where}", new object[] { id }.Concat(more).ToArray());
+            return row != null && Put(name, row.Table);
         }
 
         // Opens the header (a new one where isNew, filled by fill), its SEQUENC row and its lines.
@@ -128,7 +129,7 @@ namespace MercatorUi.Engine
             }
             else if (h.Rows.Count == 0)
                 return Fail($"No document in {HeaderTable} for {string.Join(", ", args)}.");
-            if (SequenceKey != null && !Load("SEQUENC", "SELECT * FROM SEQUENC WHERE ID = @p0", SequenceKey))
+            if (!LoadSequenc())
                 return false;
             foreach (string line in LineTables)
             {
@@ -193,8 +194,8 @@ namespace MercatorUi.Engine
             foreach (string line in LineTables.Where(DataSet.Tables.Contains))
             {
                 sql.Append($"DELETE FROM {line} WHERE ID_PIEDS = @id;");
-                DataRow[] rows = DataSet.Tables[line].Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted).ToArray();
-                for (int i = 0; i < rows.Length; i++)
+                DataRowCollection rows = DataSet.Tables[line].Rows;
+                for (int i = 0; i < rows.Count; i++)
                 {
                     rows[i]["LIGNE"] = i + 1;
                     Insert(sql, cmd, "INSERT", rows[i]);
@@ -211,7 +212,7 @@ namespace MercatorUi.Engine
             DataSet.AcceptChanges();
             IsNew = false;
             SavedNumber = number;
-            return SequenceKey == null || Load("SEQUENC", "SELECT * FROM SEQUENC WHERE ID = @p0", SequenceKey);
+            return LoadSequenc();
         }
 
         private static void Insert(StringBuilder sql, SqlCommand cmd, string verb, DataRow row)
@@ -252,15 +253,13 @@ namespace MercatorUi.Engine
         {
             if (!CheckRow(Lines, row))
                 return false;
-            DataTable item = Query("SELECT ID, NOM, PRIX FROM STOCK WHERE ID = @p0", id);
+            DataRow item = Find($"Item «{id}» not found.", "SELECT ID, NOM, PRIX FROM STOCK WHERE ID = @p0", id);
             if (item == null)
                 return false;
-            if (item.Rows.Count == 0)
-                return Fail($"Item «{id}» not found.");
             DataRow line = Lines.Rows[row];
             line[ItemColumn] = id;
-            line["NOM"] = item.Rows[0]["NOM"];
-            line[PriceColumn] = item.Rows[0]["PRIX"];
+            line["NOM"] = item["NOM"];
+            line[PriceColumn] = item["PRIX"];
             line["Q"] = defaultQ;
             return true;
         }
@@ -297,7 +296,7 @@ namespace MercatorUi.Engine
             IsNew = true;
             ForcedNumber = 0;
             SavedNumber = 0;
-            return Load("SEQUENC", "SELECT * FROM SEQUENC WHERE ID = @p0", SequenceKey);
+            return LoadSequenc();
         }
 
         // Merges the lines that share the columns of key, their Q summed; null where there are no lines.

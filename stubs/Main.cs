@@ -136,13 +136,18 @@ namespace MercatorUi
         public static ApiLangues Langue;
         public static readonly ConcurrentDictionary<string, Interfaces.IEngine> EnginesUsedByExtApp = new ConcurrentDictionary<string, Interfaces.IEngine>();
 
+        // The result of sql, its values bound as @p0, @p1...; null with Api.LastError where it fails.
         internal static DataTable Select(string sql, params object[] args)
         {
             SqlCommand cmd = new SqlCommand(sql);
             for (int i = 0; i < args.Length; i++)
                 cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
             DataSet ds = Api.Zselect(RepData, cmd);
-            return ds?.Tables[0];
+            if (ds == null)
+                return null;
+            DataTable t = ds.Tables[0];
+            ds.Tables.Remove(t);
+            return t;
         }
 
         private static Dictionary<string, string> Table(string table)
