@@ -43,7 +43,14 @@ namespace MercatorUi.Engine.Gescom
         public int Tiroir => Setting<int>(nameof(Tiroir));
         public bool ConverInv => Setting<bool>(nameof(ConverInv));
         public string LibDev => Dev()?["NOM"] as string;
-        public int NDec => Dev() == null ? Globals.DEC_DEV_B : Api.To<int>(Dev()["NDEC"]);
+        public int NDec
+        {
+            get
+            {
+                DataRow dev = Dev();
+                return dev == null ? Globals.DEC_DEV_B : Api.To<int>(dev["NDEC"]);
+            }
+        }
         public int NDecPu => Globals.N_DEC_P;
         public string DisplayFormat => Format(NDec);
         public string DisplayFormatPu => Format(NDecPu);
