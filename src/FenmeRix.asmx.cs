@@ -206,6 +206,7 @@ namespace FenmeRix
         public BooleanMws ActionEngineUpdateActions(string uniqueId, string columnName, string value)
         {
             MercatorUi.Engine.Crm.ActionEngine eng = ActionEngineObject(uniqueId); if (eng == null) return new BooleanMws("Null object.");
+            if (eng.ACTIONS == null) return new BooleanMws("No table ACTIONS for this module.");
             if (!eng.ACTIONS.Table.Columns.Contains(columnName)) return new BooleanMws(String.Format("Column «{0}» does not exist in table ACTIONS.", columnName));
             try
             {
@@ -1329,19 +1330,19 @@ namespace FenmeRix
 
         #region SimpleTools
 
-        private static ConcurrentBag<RecordInfo> SecureKeyTimes_THE_Object = new ConcurrentBag<RecordInfo>();
+        private static ConcurrentDictionary<string, RecordInfo> SecureKeyTimes_THE_Object = new ConcurrentDictionary<string, RecordInfo>();
 
         private bool VerifySecureKey(string methodName)
         {
             // Purge old entries
-            SecureKeyTimes_THE_Object.Where(sk => DateTime.Now.Subtract(sk.Timestamp) > new TimeSpan(0, 15, 0)).
-                ToList().ForEach(sk => SecureKeyTimes_THE_Object.TryTake(out sk));
+            SecureKeyTimes_THE_Object.Values.Where(sk => DateTime.Now.Subtract(sk.Timestamp) > new TimeSpan(0, 15, 0)).
+                ToList().ForEach(sk => SecureKeyTimes_THE_Object.TryRemove(sk.Label, out sk));
 
             // IP caller
             string ip = Globals.GetClientAddress(Context.Request);
 
             // Wrong key block mechanism
-            RecordInfo ipSecureTime = SecureKeyTimes_THE_Object.Where(sk => sk.Label == ip).FirstOrDefault();
+            RecordInfo ipSecureTime = SecureKeyTimes_THE_Object.Values.Where(sk => sk.Label == ip).FirstOrDefault();
             if (ipSecureTime != null && ipSecureTime.Sequence > 10)
             {
                 Globals.LogMessage(String.Format("Too many security errors, emptying key record for connection {0}.", ipSecureTime.Sequence), ip);
@@ -1360,14 +1361,13 @@ namespace FenmeRix
 
             // Key of caller
             string secureKeyUser = null;
-            if (SecurityCredentials != null)
+            if (SecurityCredentials != null && SecurityCredentials.SecureKey != null)
                 secureKeyUser = SecurityCredentials.SecureKey.ToUpper();
 
             // Keys verification
             if (secureKeyUser != null && (secureKeyUser == secureKey0 || (secureKeyMin1 != null && secureKeyUser == secureKeyMin1)))
             {
-                // A ConcurrentBag can't take one given record, so this caller's record is reset instead.
-                if (ipSecureTime != null) ipSecureTime.Sequence = 0;
+                if (ipSecureTime != null) SecureKeyTimes_THE_Object.TryRemove(ip, out ipSecureTime);
                 Globals.LogMessage(String.Format("Method {0} called.", methodName), ip);
                 return true;
             }
@@ -1379,7 +1379,7 @@ namespace FenmeRix
                 ipSecureTime.Timestamp = DateTime.Now;
             }
             else
-                SecureKeyTimes_THE_Object.Add(new RecordInfo() { Label = ip, Timestamp = DateTime.Now, Sequence = 1 });
+                SecureKeyTimes_THE_Object.TryAdd(ip, new RecordInfo() { Label = ip, Timestamp = DateTime.Now, Sequence = 1 });
             Globals.LogMessage(String.Format("Security error, calling method {0}, key received {1}.",
                 methodName,
                 MercatorApi.Api.IsNull(secureKeyUser, "Null")),
@@ -1837,6 +1837,7 @@ namespace FenmeRix
         public BooleanMws BillingEngineUpdateCli(string uniqueId, string columnName, string value)
         {
             MercatorUi.Engine.Gescom.BillingEngine eng = BillingEngineObject(uniqueId); if (eng == null) return new BooleanMws("Null object.");
+            if (eng.CLI == null) return new BooleanMws("No table CLI for this journal.");
             if (!eng.CLI.Table.Columns.Contains(columnName)) return new BooleanMws(String.Format("Column «{0}» does not exist in table CLI.", columnName));
             try
             {
@@ -1853,6 +1854,7 @@ namespace FenmeRix
         public BooleanMws BillingEngineUpdateFou(string uniqueId, string columnName, string value)
         {
             MercatorUi.Engine.Gescom.BillingEngine eng = BillingEngineObject(uniqueId); if (eng == null) return new BooleanMws("Null object.");
+            if (eng.FOU == null) return new BooleanMws("No table FOU for operation type.");
             if (!eng.FOU.Table.Columns.Contains(columnName)) return new BooleanMws(String.Format("Column «{0}» does not exist in table FOU.", columnName));
             try
             {

@@ -25,11 +25,11 @@ namespace FenmeRix
             CryptorEngine.UseLocalMachineStore = true;
 
             var mainDir = ConfigurationManager.AppSettings["mainDir"];
-            mainDir += mainDir.EndsWith("\\") ? "" : "\\";
             if (string.IsNullOrWhiteSpace(mainDir))
             {
                 throw new ApplicationException("Invalid [mainDir] in configuration file.");
             }
+            mainDir += mainDir.EndsWith("\\") ? "" : "\\";
             var systemName = ConfigurationManager.AppSettings["systemName"];
             if (string.IsNullOrWhiteSpace(systemName))
             {

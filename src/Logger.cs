@@ -45,7 +45,9 @@ namespace FenmeRix
 		private void _Log(string message)
 		{
 			// The file name uses the write time, not the message timestamp.
-			File.AppendAllText(Globals.DataDirectory + DateTime.Now.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + ".txt", message);
+			// A write that fails (file locked, folder gone) loses its message but not the worker.
+			try { File.AppendAllText(Globals.DataDirectory + DateTime.Now.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + ".txt", message); }
+			catch (IOException) { }
 		}
 
 		public void Dispose()

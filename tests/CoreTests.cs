@@ -10,10 +10,23 @@ public class CoreTests(Service s)
     public void StartOpensTheDatabaseAndLogs()
     {
         Assert.True(File.Exists(Path.Combine(Service.Root, "run", "data", "fenmerix.db")));
-        string log = null;
-        for (int i = 0; i < 20 && log?.Contains("Application_Start OK") != true; i++, Thread.Sleep(250))
-            log = string.Concat(Directory.GetFiles(Path.Combine(Service.Root, "run", "logs"), "*.txt", SearchOption.AllDirectories).Select(File.ReadAllText));
-        Assert.Contains("Application_Start OK", log);
+        string[] files = null;
+        string Log(string line)
+        {
+            string log = null;
+            for (int i = 0; i < 20 && log?.Contains(line) != true; i++, Thread.Sleep(250))
+                log = string.Concat((files = Directory.GetFiles(Path.Combine(Service.Root, "run", "logs"), "*.txt", SearchOption.AllDirectories)).Select(File.ReadAllText));
+            return log;
+        }
+        Assert.Contains("Application_Start OK", Log("Application_Start OK"));
+        // A write that fails while the log folder is gone loses only its own line.
+        string dir = Path.GetDirectoryName(files[0]);
+        Directory.Delete(dir, true);
+        s.Call("GlobalsDatabaseName");
+        Thread.Sleep(1000);
+        Directory.CreateDirectory(dir);
+        s.Call("GlobalsMainDir");
+        Assert.Contains("Method GlobalsMainDir called.", Log("Method GlobalsMainDir called."));
     }
 
     [Fact]
