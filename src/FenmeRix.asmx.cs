@@ -1342,7 +1342,7 @@ namespace FenmeRix
             string ip = Globals.GetClientAddress(Context.Request);
 
             // Wrong key block mechanism
-            RecordInfo ipSecureTime = SecureKeyTimes_THE_Object.Values.Where(sk => sk.Label == ip).FirstOrDefault();
+            SecureKeyTimes_THE_Object.TryGetValue(ip, out RecordInfo ipSecureTime);
             if (ipSecureTime != null && ipSecureTime.Sequence > 10)
             {
                 Globals.LogMessage(String.Format("Too many security errors, emptying key record for connection {0}.", ipSecureTime.Sequence), ip);

@@ -10,17 +10,17 @@ public class CoreTests(Service s)
     public void StartOpensTheDatabaseAndLogs()
     {
         Assert.True(File.Exists(Path.Combine(Service.Root, "run", "data", "fenmerix.db")));
-        string[] files = null;
+        string logs = Path.Combine(Service.Root, "run", "logs");
         string Log(string line)
         {
             string log = null;
             for (int i = 0; i < 20 && log?.Contains(line) != true; i++, Thread.Sleep(250))
-                log = string.Concat((files = Directory.GetFiles(Path.Combine(Service.Root, "run", "logs"), "*.txt", SearchOption.AllDirectories)).Select(File.ReadAllText));
+                log = string.Concat(Directory.GetFiles(logs, "*.txt", SearchOption.AllDirectories).Select(File.ReadAllText));
             return log;
         }
         Assert.Contains("Application_Start OK", Log("Application_Start OK"));
         // A write that fails while the log folder is gone loses only its own line.
-        string dir = Path.GetDirectoryName(files[0]);
+        string dir = Directory.GetDirectories(logs).Single();
         Directory.Delete(dir, true);
         s.Call("GlobalsDatabaseName");
         Thread.Sleep(1000);
