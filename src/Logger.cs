@@ -9,36 +9,36 @@ namespace FenmeRix
 {
 	public class Logger : IDisposable
 	{
-		private readonly BlockingCollection<string> hash = new BlockingCollection<string>();
+		private readonly BlockingCollection<string> queue = new BlockingCollection<string>();
 		private readonly Task task;
 
 		public Logger()
 		{
-			this.task = Task.Run((Action)this.Run);
+			this.task = Task.Run(this.Run);
 		}
 
 		public static Logger instance = new Logger();
 
 		public void Log(string message)
 		{
-			this.hash.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo) + " " + message);
+			this.queue.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", DateTimeFormatInfo.InvariantInfo) + " " + message);
 		}
 
 		private void Run()
 		{
 			// The loop ends only after CompleteAdding and the queue is drained, so the tail below
 			// normally finds nothing left.
-			while (!this.hash.IsCompleted)
+			while (!this.queue.IsCompleted)
 			{
 				string str;
 				// The 60-second timeout just rechecks IsCompleted; each taken message is written
 				// separately.
-				if (this.hash.TryTake(out str, TimeSpan.FromSeconds(60.0)))
+				if (this.queue.TryTake(out str, TimeSpan.FromSeconds(60.0)))
 					this._Log(str + Environment.NewLine);
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (string str in this.hash.GetConsumingEnumerable())
-				stringBuilder.AppendLine(str.ToString());
+			foreach (string str in this.queue.GetConsumingEnumerable())
+				stringBuilder.AppendLine(str);
 			this._Log(stringBuilder.ToString());
 		}
 
@@ -52,11 +52,11 @@ namespace FenmeRix
 
 		public void Dispose()
 		{
-			this.hash.CompleteAdding();
+			this.queue.CompleteAdding();
 			// Waits until the worker has written every queued message.
 			this.task.Wait();
 			this.task.Dispose();
-			this.hash.Dispose();
+			this.queue.Dispose();
 		}
 	}
 }
