@@ -47,10 +47,10 @@ namespace FenmeRix
             }
             logDir += logDir.EndsWith(@"\") ? "" : @"\";
 
-            Globals.DataDirectory = logDir + Process.GetCurrentProcess().ProcessName + @"\";
-            if (!Directory.Exists(Globals.DataDirectory))
+            Globals.LogDirectory = logDir + Process.GetCurrentProcess().ProcessName + @"\";
+            if (!Directory.Exists(Globals.LogDirectory))
             {
-                var _ = Directory.CreateDirectory(Globals.DataDirectory);
+                Directory.CreateDirectory(Globals.LogDirectory);
             }
             Api.MainDirUpdate(mainDir, null, null, Logger.instance.Log);
 
@@ -115,7 +115,7 @@ namespace FenmeRix
     public class Globals
     {
         internal static Main MainInstance;
-        internal static string DataDirectory;
+        internal static string LogDirectory;
 
         private static bool? debug;
 

@@ -46,7 +46,7 @@ namespace FenmeRix
 		{
 			// The file name uses the write time, not the message timestamp.
 			// A write that fails (file locked, folder gone) loses its message but not the worker.
-			try { File.AppendAllText(Globals.DataDirectory + DateTime.Now.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + ".txt", message); }
+			try { File.AppendAllText(Globals.LogDirectory + DateTime.Now.ToString("yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo) + ".txt", message); }
 			catch (IOException) { }
 		}
 
