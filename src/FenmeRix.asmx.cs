@@ -34,14 +34,13 @@ namespace FenmeRix
             MercatorUi.Engine.Crm.ActionEngine e = MercatorUi.Engine.Crm.ActionEngine.InitNew(module, id_sig, id_actempl);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
@@ -53,21 +52,20 @@ namespace FenmeRix
             MercatorUi.Engine.Crm.ActionEngine e = MercatorUi.Engine.Crm.ActionEngine.InitExisting(id, module, id_sig);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
         private MercatorUi.Engine.Crm.ActionEngine ActionEngineObject(string uniqueId)
         {
             if (MercatorUi.Globals.EnginesUsedByExtApp.TryGetValue(uniqueId, out MercatorUi.Interfaces.IEngine engine))
-                return (engine is MercatorUi.Engine.Crm.ActionEngine) ? (MercatorUi.Engine.Crm.ActionEngine)engine : null;
+                return engine as MercatorUi.Engine.Crm.ActionEngine;
             return null;
         }
 
@@ -231,14 +229,13 @@ namespace FenmeRix
             MercatorUi.Engine.Cpta.BookingEngine e = MercatorUi.Engine.Cpta.BookingEngine.InitNew(type, journal);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
@@ -250,21 +247,20 @@ namespace FenmeRix
             MercatorUi.Engine.Cpta.BookingEngine e = MercatorUi.Engine.Cpta.BookingEngine.InitExisting(type, num_ex, journal, piece);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
         private MercatorUi.Engine.Cpta.BookingEngine BookingEngineObject(string uniqueId)
         {
             if (MercatorUi.Globals.EnginesUsedByExtApp.TryGetValue(uniqueId, out MercatorUi.Interfaces.IEngine engine))
-                return (engine is MercatorUi.Engine.Cpta.BookingEngine) ? (MercatorUi.Engine.Cpta.BookingEngine)engine : null;
+                return engine as MercatorUi.Engine.Cpta.BookingEngine;
             return null;
         }
 
@@ -715,14 +711,13 @@ namespace FenmeRix
             MercatorUi.Engine.Gescom.InventoryEngine e = MercatorUi.Engine.Gescom.InventoryEngine.InitNew(type);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
@@ -734,21 +729,20 @@ namespace FenmeRix
             MercatorUi.Engine.Gescom.InventoryEngine e = MercatorUi.Engine.Gescom.InventoryEngine.InitExisting(type, id_doc, piece);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
         private MercatorUi.Engine.Gescom.InventoryEngine InventoryEngineObject(string uniqueId)
         {
             if (MercatorUi.Globals.EnginesUsedByExtApp.TryGetValue(uniqueId, out MercatorUi.Interfaces.IEngine engine))
-                return (engine is MercatorUi.Engine.Gescom.InventoryEngine) ? (MercatorUi.Engine.Gescom.InventoryEngine)engine : null;
+                return engine as MercatorUi.Engine.Gescom.InventoryEngine;
             return null;
         }
 
@@ -1030,14 +1024,13 @@ namespace FenmeRix
             MercatorUi.Engine.Gescom.TransferEngine e = MercatorUi.Engine.Gescom.TransferEngine.InitNew(type);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
@@ -1049,21 +1042,20 @@ namespace FenmeRix
             MercatorUi.Engine.Gescom.TransferEngine e = MercatorUi.Engine.Gescom.TransferEngine.InitExisting(type, id_doc, piece);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
         private MercatorUi.Engine.Gescom.TransferEngine TransferEngineObject(string uniqueId)
         {
             if (MercatorUi.Globals.EnginesUsedByExtApp.TryGetValue(uniqueId, out MercatorUi.Interfaces.IEngine engine))
-                return (engine is MercatorUi.Engine.Gescom.TransferEngine) ? (MercatorUi.Engine.Gescom.TransferEngine)engine : null;
+                return engine as MercatorUi.Engine.Gescom.TransferEngine;
             return null;
         }
 
@@ -1405,14 +1397,13 @@ namespace FenmeRix
             MercatorUi.Engine.Gescom.BillingEngine e = MercatorUi.Engine.Gescom.BillingEngine.InitNew(typeVA, type, journal);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
@@ -1424,21 +1415,20 @@ namespace FenmeRix
             MercatorUi.Engine.Gescom.BillingEngine e = MercatorUi.Engine.Gescom.BillingEngine.InitExisting(typeVA, type, id, journal, piece);
             if (e.DataSet == null)
             {
-                StringMws reponseMws0 = new StringMws(null, e.LastError);
+                StringMws reponseMws = new StringMws(null, e.LastError);
                 e.Close();
-                return reponseMws0;
+                return reponseMws;
             }
             else
             {
-                StringMws reponseMws1 = new StringMws(e.UniqueIdForExtApp);
-                return reponseMws1;
+                return new StringMws(e.UniqueIdForExtApp);
             }
         }
 
         private MercatorUi.Engine.Gescom.BillingEngine BillingEngineObject(string uniqueId)
         {
             if (MercatorUi.Globals.EnginesUsedByExtApp.TryGetValue(uniqueId, out MercatorUi.Interfaces.IEngine engine))
-                return (engine is MercatorUi.Engine.Gescom.BillingEngine) ? (MercatorUi.Engine.Gescom.BillingEngine)engine : null;
+                return engine as MercatorUi.Engine.Gescom.BillingEngine;
             return null;
         }
 
