@@ -1322,34 +1322,34 @@ namespace FenmeRix
 
         #region SimpleTools
 
-        private static ConcurrentDictionary<string, RecordInfo> SecureKeyTimes_THE_Object = new ConcurrentDictionary<string, RecordInfo>();
+        private static ConcurrentDictionary<string, RecordInfo> SecureKeyTimes = new ConcurrentDictionary<string, RecordInfo>();
 
         private bool VerifySecureKey(string methodName)
         {
             // Purge old entries
-            SecureKeyTimes_THE_Object.Values.Where(sk => DateTime.Now.Subtract(sk.Timestamp) > new TimeSpan(0, 15, 0)).
-                ToList().ForEach(sk => SecureKeyTimes_THE_Object.TryRemove(sk.Label, out sk));
+            SecureKeyTimes.Values.Where(sk => DateTime.Now.Subtract(sk.Timestamp) > new TimeSpan(0, 15, 0)).
+                ToList().ForEach(sk => SecureKeyTimes.TryRemove(sk.ClientAddress, out sk));
 
             // IP caller
             string ip = Globals.GetClientAddress(Context.Request);
 
             // Wrong key block mechanism
-            SecureKeyTimes_THE_Object.TryGetValue(ip, out RecordInfo ipSecureTime);
-            if (ipSecureTime != null && ipSecureTime.Sequence > 10)
+            SecureKeyTimes.TryGetValue(ip, out RecordInfo ipSecureTime);
+            if (ipSecureTime != null && ipSecureTime.ErrorCount > 10)
             {
-                Globals.LogMessage(String.Format("Too many security errors, emptying key record for connection {0}.", ipSecureTime.Sequence), ip);
-                ipSecureTime.Sequence++;
+                Globals.LogMessage(String.Format("Too many security errors, emptying key record for connection {0}.", ipSecureTime.ErrorCount), ip);
+                ipSecureTime.ErrorCount++;
                 return false;
             }
 
             // Calcul securekey and delta days
-            string tempoSecureKey = System.Configuration.ConfigurationManager.AppSettings["Mercator_App_Secure_Key"];
-            string secureKey0 = MercatorApi.Api.Xsha1(tempoSecureKey + "_" + DateTime.Today.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
-            string secureKeyMin1 = null;
+            string appSecureKey = System.Configuration.ConfigurationManager.AppSettings["Mercator_App_Secure_Key"];
+            string secureKey0 = MercatorApi.Api.Xsha1(appSecureKey + "_" + DateTime.Today.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+            string secureKeyOtherDay = null;
             if (DateTime.Now.Hour < 1)
-                secureKeyMin1 = MercatorApi.Api.Xsha1(tempoSecureKey + "_" + DateTime.Today.AddDays(-1).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+                secureKeyOtherDay = MercatorApi.Api.Xsha1(appSecureKey + "_" + DateTime.Today.AddDays(-1).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
             else if (DateTime.Now.Hour >= 23)
-                secureKeyMin1 = MercatorApi.Api.Xsha1(tempoSecureKey + "_" + DateTime.Today.AddDays(1).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
+                secureKeyOtherDay = MercatorApi.Api.Xsha1(appSecureKey + "_" + DateTime.Today.AddDays(1).ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo));
 
             // Key of caller
             string secureKeyUser = null;
@@ -1357,9 +1357,9 @@ namespace FenmeRix
                 secureKeyUser = SecurityCredentials.SecureKey.ToUpper();
 
             // Keys verification
-            if (secureKeyUser != null && (secureKeyUser == secureKey0 || (secureKeyMin1 != null && secureKeyUser == secureKeyMin1)))
+            if (secureKeyUser != null && (secureKeyUser == secureKey0 || (secureKeyOtherDay != null && secureKeyUser == secureKeyOtherDay)))
             {
-                if (ipSecureTime != null) SecureKeyTimes_THE_Object.TryRemove(ip, out ipSecureTime);
+                if (ipSecureTime != null) SecureKeyTimes.TryRemove(ip, out ipSecureTime);
                 Globals.LogMessage(String.Format("Method {0} called.", methodName), ip);
                 return true;
             }
@@ -1367,11 +1367,11 @@ namespace FenmeRix
             // Security error
             if (ipSecureTime != null)
             {
-                ipSecureTime.Sequence++;
+                ipSecureTime.ErrorCount++;
                 ipSecureTime.Timestamp = DateTime.Now;
             }
             else
-                SecureKeyTimes_THE_Object.TryAdd(ip, new RecordInfo() { Label = ip, Timestamp = DateTime.Now, Sequence = 1 });
+                SecureKeyTimes.TryAdd(ip, new RecordInfo() { ClientAddress = ip, Timestamp = DateTime.Now, ErrorCount = 1 });
             Globals.LogMessage(String.Format("Security error, calling method {0}, key received {1}.",
                 methodName,
                 MercatorApi.Api.IsNull(secureKeyUser, "Null")),

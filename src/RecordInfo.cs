@@ -5,8 +5,8 @@ namespace Bootstrap
     // One client address's record of wrong secure keys.
     public class RecordInfo
     {
-        public string Label { get; set; }
+        public string ClientAddress { get; set; }
         public DateTime Timestamp { get; set; }
-        public int Sequence { get; set; }
+        public int ErrorCount { get; set; }
     }
 }
